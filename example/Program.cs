@@ -51,14 +51,15 @@ foreach (var module in ModMenuApi.Modules)
     {
         var value = control.Value is float number ? number.ToString(control.Format, CultureInfo.InvariantCulture) : control.Value;
         var range = control.Format != null ? string.Format(CultureInfo.InvariantCulture, " {0} to {1}", control.Min, control.Max) : "";
-        Console.WriteLine($"    [{control.Section}] {control.Id} \"{control.Label}\"{range} = {value}");
+        Console.WriteLine($"    [{control.Section}] {control.Id} \"{control.Label}\"{range}" + (value == null ? "" : " = " + value));
     }
 }
 
 static string DescribeClock()
 {
     var label = Resources.FindObjectsOfTypeAll<TextMeshProUGUI>().FirstOrDefault(text => text.name == "Clock");
-    if (label == null) return "clock not built";
+    // The overlay builds its label the first time the clock is to be shown.
+    if (label == null) return "clock hidden (never built)";
     var rect = (RectTransform)label.transform;
     return string.Format(CultureInfo.InvariantCulture, "clock \"{0}\" {1} at {2} size {3:0.#} {4} font {5}",
         label.text, label.gameObject.activeInHierarchy ? "shown" : "hidden", rect.anchoredPosition,

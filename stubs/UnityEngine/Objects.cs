@@ -65,8 +65,7 @@ namespace UnityEngine
         {
             this.name = name;
             live.Add(this);
-            attached.Add(new Transform());
-            if (components.Contains(typeof(RectTransform))) attached[0] = new RectTransform();
+            attached.Add(components.Contains(typeof(RectTransform)) ? new RectTransform() : new Transform());
             attached[0].gameObject = this;
             foreach (var type in components.Where(type => !typeof(Transform).IsAssignableFrom(type))) AddComponent(type);
         }
