@@ -163,7 +163,9 @@ namespace FateCoop.DayNight
                 if (candidate.transform.root == transform.root) continue;
                 var text = (candidate.text ?? string.Empty).Trim();
                 if (text.Length == 0) continue;
-                // It must be on screen and sit in the top right.
+                // It must be on screen and sit in the top right; an inactive label, or a prefab
+                // asset's, keeps its rect but is not drawn.
+                if (!candidate.gameObject.activeInHierarchy) continue;
                 if (!ScreenRect(candidate.transform as RectTransform, out var rect)) continue;
                 // The label's bottom edge must sit above 55% of screen height, and its left edge
                 // right of 55% of the width.

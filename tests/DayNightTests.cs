@@ -229,13 +229,17 @@ namespace FateCoop.DayNight.Tests
             Assert.Equal(text, Clock().text);
         }
 
-        [Fact]
-        public void ClockFallsBackToItsOwnSpotWhenNoTitleQualifies()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ClockFallsBackToItsOwnSpotWhenNoTitleQualifies(bool hideTheHud)
         {
             Start();
             SceneLoad.Load(Scene.Town_Grove);
             EngineHost.RunFrame(Frame);
-            GameObject.Destroy(Title().gameObject);
+            // A hidden HUD's title stays loaded but is no title on screen.
+            if (hideTheHud) Title().transform.parent.gameObject.SetActive(false);
+            else GameObject.Destroy(Title().gameObject);
             // Placement runs every two seconds.
             Run(2.1f);
             var clock = Clock();
