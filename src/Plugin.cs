@@ -299,13 +299,13 @@ namespace FateCoop.DayNight
             // Always-day shows the word "Day" instead of a time.
             if (phase < 0f) return "Day";
             float hours;
-            const float dusk = 0.7f;
-            const float toLate = 0.2f;
+            const float nightStart = 0.7f;
+            const float nightLength = 0.2f;
             // Examples: phase 0.3 is 12:00, 0.65 is 19:00, 0.8 is 24.5 wrapped to 00:30, and 0.95
             // is 05:30.
-            if (phase < Plugin.NightFoam)   hours = 6f + phase / Plugin.NightFoam * 12f;
-            else if (phase < dusk)          hours = 18f + (phase - Plugin.NightFoam) / 0.1f * 2f;
-            else if (phase < 0.9f)          hours = 20f + (phase - dusk) / toLate * 9f;
+            if (phase < 0.6f)               hours = 6f + phase / 0.6f * 12f;
+            else if (phase < nightStart)    hours = 18f + (phase - 0.6f) / 0.1f * 2f;
+            else if (phase < 0.9f)          hours = 20f + (phase - nightStart) / nightLength * 9f;
             else                            hours = 5f + (phase - 0.9f) / 0.1f;
             hours %= 24f;
             int h = (int)hours;
