@@ -153,8 +153,8 @@ namespace FateCoop.DayNight
             // Strips the scene prefix, so "Town_Grove" is matched against titles reading "Grove".
             var place = scene.StartsWith("Town_", StringComparison.Ordinal) ? scene.Substring(5) : scene;
 
-            TextMeshProUGUI exact = null, caption = null, visible = null;
-            float exactY = float.MinValue, captionY = float.MinValue, visibleY = float.MinValue;
+            TextMeshProUGUI containing = null, caption = null, visible = null;
+            float containingY = float.MinValue, captionY = float.MinValue, visibleY = float.MinValue;
             foreach (var candidate in Resources.FindObjectsOfTypeAll<TextMeshProUGUI>())
             {
                 if (candidate == null || candidate.font == null) continue;
@@ -166,31 +166,30 @@ namespace FateCoop.DayNight
                 // It must be on screen and sit in the top right; an inactive label, or a prefab
                 // asset's, keeps its rect but is not drawn.
                 if (!candidate.gameObject.activeInHierarchy) continue;
-                if (!ScreenRect(candidate.transform as RectTransform, out var rect)) continue;
+                if (!ScreenRect(candidate.transform as RectTransform, out var bounds)) continue;
                 // The label's bottom edge must sit above 55% of screen height, and its left edge
                 // right of 55% of the width.
-                if (rect.yMin < Screen.height * 0.55f || rect.xMin < Screen.width * 0.55f) continue;
+                if (bounds.yMin < Screen.height * 0.55f || bounds.xMin < Screen.width * 0.55f) continue;
 
                 if (text.Equals(place, StringComparison.OrdinalIgnoreCase)) return candidate;
                 // A label that contains the place name comes next, the highest first.
                 if (place.Length > 2 && text.IndexOf(place, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    if (rect.yMax > exactY) { exactY = rect.yMax; exact = candidate; }
+                    if (bounds.yMax > containingY) { containingY = bounds.yMax; containing = candidate; }
                 }
                 else if (text.Equals("LOCATION", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (rect.yMax > captionY) { captionY = rect.yMax; caption = candidate; }
+                    if (bounds.yMax > captionY) { captionY = bounds.yMax; caption = candidate; }
                 }
-                else if (rect.yMax > visibleY) { visibleY = rect.yMax; visible = candidate; }
+                else if (bounds.yMax > visibleY) { visibleY = bounds.yMax; visible = candidate; }
             }
             // Priority: a label containing the name, then the caption, then the highest other
             // top-right label; null if none qualify.
-            return exact ?? caption ?? visible;
+            return containing ?? caption ?? visible;
         }
 
         private static bool ScreenRect(RectTransform source, out Rect screen)
         {
-            screen = default;
             // Convert two opposite corners to screen space.
             var canvas = source.GetComponentInParent<Canvas>();
             // Overlay canvases convert with a null camera; other render modes need the canvas's
