@@ -215,13 +215,13 @@ namespace FateCoop.DayNight
             // The first key at or above the phase is the upper end. Max(1, …) makes phase 0 use
             // keys 0 and 1; AdvanceClock's modulo keeps phase below 1, so a match always exists.
             var hi = Array.FindIndex(DayKeys, key => key.phase >= phase);
-            var a = DayKeys[Math.Max(1, hi)];
-            var b = DayKeys[Math.Max(1, hi) - 1];
+            var upper = DayKeys[Math.Max(1, hi)];
+            var lower = DayKeys[Math.Max(1, hi) - 1];
             // Example: phase 0.675 sits halfway between 0.65 and 0.7, SmoothStep keeps t at 0.5,
             // and sun becomes 0.425.
-            var t = Mathf.SmoothStep(0f, 1f, (phase - b.phase) / (a.phase - b.phase));
-            return (Mathf.Lerp(b.sun, a.sun, t), Color.Lerp(b.sunColor, a.sunColor, t),
-                    Mathf.Lerp(b.ambient, a.ambient, t), Color.Lerp(b.skyColor, a.skyColor, t));
+            var t = Mathf.SmoothStep(0f, 1f, (phase - lower.phase) / (upper.phase - lower.phase));
+            return (Mathf.Lerp(lower.sun, upper.sun, t), Color.Lerp(lower.sunColor, upper.sunColor, t),
+                    Mathf.Lerp(lower.ambient, upper.ambient, t), Color.Lerp(lower.skyColor, upper.skyColor, t));
         }
 
         private void Awake()
