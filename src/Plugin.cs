@@ -50,8 +50,8 @@ namespace FateCoop.DayNight
             (0f,      1.00f, Color.white, 1.00f, Color.white),
             (0.6f,    1.00f, Color.white, 1.00f, Color.white),
             (0.65f,   0.60f, Dusk,        0.70f, DuskSky),
-            (0.7f,    0.25f, Moon,        0.42f, NightSky),
-            (0.9f,    0.25f, Moon,        0.42f, NightSky),
+            (0.7f,    NightSun, Moon,     0.42f, NightSky),
+            (0.9f,    NightSun, Moon,     0.42f, NightSky),
             (0.95f,   0.60f, Dusk,        0.70f, DuskSky),
             (1.00f,   1.00f, Color.white, 1.00f, Color.white),
         };
