@@ -151,7 +151,6 @@ namespace FateCoop.DayNight
             // Captured lazily, retried once a second until the sun exists.
             if (groveSun == null)
             {
-                // Throttle capture attempts to once a second while the sun is missing.
                 if (Time.unscaledTime < nextCaptureAttempt) return;
                 nextCaptureAttempt = Time.unscaledTime + 1f;
                 CaptureGroveDay();
